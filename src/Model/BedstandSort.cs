@@ -1,0 +1,7 @@
+namespace Model
+{
+    public class BedstandSort
+    {
+        public int[] Bedstands { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Model
+{
+    public class Flow
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string HelpText { get; set; }
+        public int Modifier { get; set; }
+        public DateTime ModifiedDate { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Model
+{
+    public class Flowstepsname
+    {
+        public string Steps { get; set; }
+    }
+}

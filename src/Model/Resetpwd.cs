@@ -1,0 +1,8 @@
+namespace Model
+{
+    public class Resetpwd
+    {
+        public int User { get; set; }
+        public string NewPassword { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Model
+{
+    public class Role
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Power { get; set; }
+        public string Description { get; set; }
+        public int Creater { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public int Modifier { get; set; }
+        public DateTime ModifiedDate { get; set; }
+        public bool IsDeleted { get; set; }
+    }
+}
