@@ -14,13 +14,20 @@ PGDB=$(sed -n 's/.*Database=\([^;"]*\).*/\1/p' "$ROOT/web.config")
 as_postgres() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
 
 mkdir -p "$DATA/nginx"
-if [ ! -d "$DATA/pg" ]; then
-    mkdir -p "$DATA/pg"
-    [ "$(id -u)" = 0 ] && chown postgres "$DATA/pg"
-    as_postgres "$PGBIN/initdb" -D "$DATA/pg" -U postgres -A trust -E UTF8 >/dev/null
+if [ ! -e "$DATA/pg" ]; then
+    pg=$DATA/pg
+    if [ "$(id -u)" = 0 ] && ! runuser -u postgres -- test -x "$DATA"; then
+        # postgres can't reach into this checkout: the cluster lives in postgres's home, linked from here
+        pg=/var/lib/postgresql/testcentre-$(echo "$DATA" | md5sum | cut -c1-8)
+        rm -rf "$pg" && ln -s "$pg" "$DATA/pg"
+    fi
+    mkdir -p "$pg"
+    [ "$(id -u)" = 0 ] && chown postgres "$pg"
+    as_postgres "$PGBIN/initdb" -D "$pg" -U postgres -A trust -E UTF8 >/dev/null
     fresh=1
 fi
-as_postgres "$PGBIN/pg_ctl" -D "$DATA/pg" -l "$DATA/pg/server.log" -w \
+PGDATA=$(readlink -f "$DATA/pg")
+as_postgres "$PGBIN/pg_ctl" -D "$PGDATA" -l "$PGDATA/server.log" -w \
     -o "-p $PGPORT -c listen_addresses=127.0.0.1 -k /tmp" start >/dev/null
 if [ -n "${fresh:-}" ]; then
     psql -h 127.0.0.1 -p "$PGPORT" -U postgres -q -c "create database $PGDB"
@@ -37,6 +44,9 @@ http {
     access_log off;
     client_body_temp_path $DATA/nginx/body;
     fastcgi_temp_path $DATA/nginx/fastcgi;
+    # bodies and replies stay in memory: the workers may not be able to write below this checkout
+    client_body_buffer_size 1m;
+    fastcgi_max_temp_file_size 0;
     server {
         listen 127.0.0.1:$PORT;
         root $ROOT;
@@ -54,7 +64,7 @@ pids=()
 stop() {
     kill "${pids[@]}" 2>/dev/null || true
     wait "${pids[@]}" 2>/dev/null || true
-    as_postgres "$PGBIN/pg_ctl" -D "$DATA/pg" -m fast stop >/dev/null || true
+    as_postgres "$PGBIN/pg_ctl" -D "$PGDATA" -m fast stop >/dev/null || true
 }
 trap stop EXIT
 trap 'exit 0' INT TERM
