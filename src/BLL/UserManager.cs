@@ -11,7 +11,7 @@ namespace BLL
         public static bool Login(ref Login login, ref string errMsg)
         {
             Login found = DbHelper.Query<Login>(
-                "select u.id, r.power from users u left join roles r on r.id = u.role " +
+                "select u.id, r.power from users u left join roles r on r.id = u.role and not r.is_deleted " +
                 "where @LogName <> '' and (u.phone = @LogName or u.email = @LogName) and u.password = @LogPassword and not u.is_deleted",
                 login).FirstOrDefault();
             if (found == null)
