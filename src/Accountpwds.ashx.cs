@@ -115,7 +115,7 @@ namespace Handler
 				errMsg="密码不能为空";
 				return false;
 			}
-			if(model.NewPassword != model.ConfirmPassword)
+			if(model.NewPassword != model.ConfirmPassword.Trim())
 			{
 				errMsg="两次输入的密码必须相同";
 				return false;

@@ -14,11 +14,9 @@ namespace Handler
     /// </summary>
     public class Downloads : AjaxHttpHandler
     {
-        /// <summary>
-        /// No session check is set, so any caller can fetch a file by name.
-        /// </summary>
         public override void ProcessRequest(HttpContext context)
         {
+            this.CheckSession = true;
             base.ProcessRequest(context);
             string jsonText = "";
 
@@ -35,7 +33,7 @@ namespace Handler
                     FileInfo fi = new FileInfo(filePath);
                     if (fi.Exists)
                     {
-                        FileStream fs = new FileStream(filePath, FileMode.Open);
+                        FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                         // The whole file is read into memory at once; the int cast limits files to
                         // about 2 GB.
                         byte[] bytes = new byte[(int)fs.Length];

@@ -14,6 +14,7 @@ namespace Handler
     {
         public override void ProcessRequest(HttpContext context)
         {
+            this.CheckSession = true;
             base.ProcessRequest(context);
             string retJson = "";
             IList<string[]> listReturn = new List<string[]>();
@@ -197,7 +198,7 @@ namespace Handler
             for (int i = 0, count = listTrace.Count; i < count; i++)
             {
                 trace = listTrace[i];
-                tracesText.Append(FlowstepsnameManager.GetStepNameById(trace.Step));
+                tracesText.Append(CsvField(FlowstepsnameManager.GetStepNameById(trace.Step)));
                 tracesText.Append(",");
                 tracesText.Append(trace.StartDate);
                 tracesText.Append(",");
@@ -209,22 +210,34 @@ namespace Handler
                 tracesText.Append(",");
                 if (isBedstand)
                 {
-                    tracesText.Append(trace.VehicletypeName);
+                    tracesText.Append(CsvField(trace.VehicletypeName));
                 }
                 else
                 {
-                    tracesText.Append(trace.BedstandName);
+                    tracesText.Append(CsvField(trace.BedstandName));
                 }
                 tracesText.Append(",");
-                tracesText.Append(trace.OrganizationName);
+                tracesText.Append(CsvField(trace.OrganizationName));
                 tracesText.Append(",");
-                tracesText.Append(trace.HandlerName);
+                tracesText.Append(CsvField(trace.HandlerName));
                 tracesText.Append(",");
-                tracesText.Append(trace.Info);
+                tracesText.Append(CsvField(trace.Info));
                 tracesText.Append("\r\n");
             }
 
             return tracesText;
+        }
+
+        /// <summary>
+        /// CSV 字段：含逗号、引号或换行时加引号，内部引号加倍
+        /// </summary>
+        private static string CsvField(string text)
+        {
+            if (text == null || text.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0)
+            {
+                return text;
+            }
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
     }
 }

@@ -14,6 +14,7 @@ namespace Handler
 	{
 		public override void ProcessRequest(HttpContext context)
 		{
+			this.CheckSession = true;
 			//拿到一些公共的类
 			base.ProcessRequest(context);
 			

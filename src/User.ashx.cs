@@ -13,7 +13,7 @@ namespace Handler
         public override void ProcessRequest(HttpContext context)
         {
             this.CheckSession = true;
-            this.CheckAdmin = false;
+            this.CheckAdmin = true;
             base.ProcessRequest(context);
 
             string responseString = "";

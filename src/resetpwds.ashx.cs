@@ -15,6 +15,7 @@ namespace Handler
         public override void ProcessRequest(HttpContext context)
         {
             this.CheckSession = true;
+            this.CheckAdmin = true;
             base.ProcessRequest(context);
 
             string data = "";

@@ -14,6 +14,7 @@ namespace Handler
     {
         public override void ProcessRequest(HttpContext context)
         {
+            this.CheckSession = true;
             base.ProcessRequest(context);
             string data = "";
             IList<string[]> changesetCs = new List<string[]>();

@@ -12,8 +12,9 @@ namespace Tests
             Api admin = Api.Admin();
             admin.Post("Flowstepsnames.ashx", "flowstepsname", new { Steps = "[{\"Id\":\"s1\",\"Name\":\"登记\"}]" });
             JsonElement instance = WorkOrderTests.NewInstance(admin);
-            admin.Write("InboxInstances.ashx", "post", "inboxInstance", WorkOrderTests.Send(instance, "s2"));
+            admin.Write("InboxInstances.ashx", "post", "inboxInstance", WorkOrderTests.Send(instance, "s2", info: "通过,\"好\""));
             string car = "&car=" + instance.GetProperty("Car");
+            Assert.Equal(401, new Api().Get("Exports.ashx?type=fetch_count" + car).Status);
             Assert.Equal(2, admin.Get("Exports.ashx?type=fetch_count" + car).Body.GetProperty("exports")[0].GetProperty("Total").GetInt32());
 
             string name = Api.Unique("e");
@@ -28,6 +29,7 @@ namespace Tests
             string[] lines = Encoding.GetEncoding("gb2312").GetString(admin.Bytes).Split("\r\n");
             Assert.StartsWith("步骤,开始时间", lines[0]);
             Assert.StartsWith("登记,", lines[1]);
+            Assert.EndsWith(",\"通过,\"\"好\"\"\"", lines[1]);
             Assert.StartsWith("s2,", lines[2]);
             Assert.Equal("", lines[3]);
         }
@@ -47,7 +49,8 @@ namespace Tests
         [Fact]
         public void A_download_of_a_missing_file_or_of_no_name_answers_errMsg()
         {
-            Api api = new Api();
+            Assert.Equal(401, new Api().Get("Downloads.ashx?name=none.csv").Status);
+            Api api = Api.Admin();
             Assert.Equal("文件不存在", api.Get("Downloads.ashx?name=none.csv").Body.GetProperty("errMsg").GetString());
             Assert.Equal("参数错误", api.Get("Downloads.ashx").Body.GetProperty("errMsg").GetString());
         }

@@ -74,7 +74,8 @@ namespace Tests
         [Fact]
         public void Step_names_must_be_a_json_list()
         {
-            Api api = new Api().Post("Flowstepsnames.ashx", "flowstepsname", new { Steps = "not json" });
+            Assert.Equal(401, new Api().Post("Flowstepsnames.ashx", "flowstepsname", new { Steps = "[]" }).Status);
+            Api api = Api.Admin().Post("Flowstepsnames.ashx", "flowstepsname", new { Steps = "not json" });
             Assert.Equal(422, api.Status);
             Assert.Equal(200, api.Post("Flowstepsnames.ashx", "flowstepsname", new { Steps = "[{\"Id\":\"s0\",\"Name\":\"登记\"}]" }).Status);
         }

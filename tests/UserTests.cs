@@ -79,7 +79,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Roles_are_kept_by_admins_only()
+        public void Roles_users_and_password_resets_are_kept_by_admins_only()
         {
             Api admin = Api.Admin();
             string name = Api.Unique("角色");
@@ -89,9 +89,11 @@ namespace Tests
             admin.Write("Roles.ashx", "put", "role", new { Name = name, Power = "car_owner", Description = "" }, id);
             Assert.Equal("car_owner", admin.Row("Roles", id).Value.GetProperty("Power").GetString());
 
-            AddUser(admin, out string phone, out _, id);
+            int userId = AddUser(admin, out string phone, out _, id);
             Api user = Api.LoggedIn(phone, "hhhhhh");
             Assert.Equal(403, user.Write("Roles.ashx", "delete", "role", "", id).Status);
+            Assert.Equal(403, user.Write("User.ashx", "put", "user", NewUser(phone, "", "李四"), userId).Status);
+            Assert.Equal(403, user.Write("resetpwds.ashx", "put", "resetpwd", new { User = 1, NewPassword = "r1" }).Status);
 
             admin.Write("Roles.ashx", "delete", "role", "", id);
             Assert.True(admin.Row("Roles", id).Value.GetProperty("IsDeleted").GetBoolean());

@@ -21,10 +21,10 @@ namespace Tests
                 && i.GetProperty(isBedstand ? "Bedstand" : "Car").GetInt32() == subject);
         }
 
-        internal static object Send(JsonElement instance, string nextStep, string nextStepType = "", int handler = 1, bool locked = false) => new
+        internal static object Send(JsonElement instance, string nextStep, string nextStepType = "", int handler = 1, bool locked = false, string info = "通过") => new
         {
             Instance = instance.GetProperty("Id").GetInt32(), Trace = instance.GetProperty("Trace").GetInt32(), Description = "", OutboxUsers = new[] { 1 },
-            CurrentInfo = "通过", CurrentHandler = handler, CurrentIsHandlerLocked = locked, CurrentUser = 0,
+            CurrentInfo = info, CurrentHandler = handler, CurrentIsHandlerLocked = locked, CurrentUser = 0,
             NextStep = nextStep, NextStepType = nextStepType, NextOrganization = 2
         };
 
@@ -117,8 +117,8 @@ namespace Tests
             Api admin = Api.Admin();
             JsonElement instance = NewInstance(admin);
             JsonElement[] chips = admin.Get("Chip.ashx?action=get&type=fetch_by_trace&trace=" + instance.GetProperty("Trace")).Body.GetProperty("chips").EnumerateArray().ToArray();
-            int[] consoles = admin.Get("Startups.ashx").Rows("Consoles", "startup").Where(c => c.GetProperty("Organization").GetInt32() == 1).Select(c => c.GetProperty("Id").GetInt32()).ToArray();
-            Assert.Equal(consoles, chips.Select(c => c.GetProperty("Console").GetInt32()).ToArray());
+            int[] consoles = admin.Get("Startups.ashx").Rows("Consoles", "startup").Where(c => c.GetProperty("Organization").GetInt32() == 1).Select(c => c.GetProperty("Id").GetInt32()).OrderBy(c => c).ToArray();
+            Assert.Equal(consoles, chips.Select(c => c.GetProperty("Console").GetInt32()).OrderBy(c => c).ToArray());
             Assert.False(chips[0].GetProperty("IsSent").GetBoolean());
 
             admin.Post("ConsoleChips.ashx?action=post&sync_token=" + Uri.EscapeDataString(Api.Token), "consoleChip", new { Chip = chips[0].GetProperty("Id").GetInt32() });
@@ -145,6 +145,7 @@ namespace Tests
             Assert.Equal(2, admin.Body.GetProperty("traces").GetArrayLength());
             Assert.Equal(0, admin.Get("traces.ashx?type=traces_by_car&car=" + instance.GetProperty("Car") + "&start_date=" + Date(DateTime.Now.AddDays(1))).Body.GetProperty("traces").GetArrayLength());
 
+            Assert.Equal(401, new Api().Get("traces.ashx?type=top_previous_traces&count=50").Status);
             Assert.Contains(admin.Get("traces.ashx?type=top_previous_traces&count=50").Body.GetProperty("traces").EnumerateArray(), t => t.GetProperty("Id").GetInt32() == older.GetProperty("Id").GetInt32());
         }
 
