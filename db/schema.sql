@@ -184,7 +184,7 @@ create table chips (
     created_date timestamp not null
 );
 
--- The admin logs in with email "admin" and password "hhhhhh" (stored DES-encrypted, as Function.Encrypt(text, 2) gives it).
+-- The admin logs in with email "admin" and password "hhhhhh" (stored DES-encrypted, as Function.Encrypt(text, EncryptType.DesPassword) gives it).
 insert into roles(name, power, description) values('管理员', 'admin,car_owner', '系统管理员');
 insert into users(name, phone, email, role, signature, password) values('管理员', '', 'admin', 1, '', '38sJDXDNTKo=');
 insert into organizations(name, description) values('试验部', ''), ('检测部', '');

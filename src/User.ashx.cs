@@ -37,7 +37,7 @@ namespace Handler
                     {
                         string jsonModel = Requests.GetStringForm("user");
                         User model = JSONHelper.Deserialize<User>(jsonModel);
-                        model.Password = Utility.Function.Encrypt("hhhhhh",2);
+                        model.Password = Utility.Function.Encrypt("hhhhhh", EncryptType.DesPassword);
                         if(tryValidate(model, ref arrayErrors))
                         {
                             this.tryPost(ref model, out serverSideError);

@@ -70,7 +70,7 @@ namespace Handler
             }
 
             login.LogName = login.LogName.Trim();
-            login.LogPassword = Function.Encrypt(login.LogPassword.Trim(), 2);
+            login.LogPassword = Function.Encrypt(login.LogPassword.Trim(), EncryptType.DesPassword);
 
             if (UserManager.Login(ref login, ref errMsg))
             {

@@ -90,7 +90,7 @@ namespace Handler
                 return false;
             }
 
-            resetpwd.NewPassword = Function.Encrypt(resetpwd.NewPassword.Trim(), 2);
+            resetpwd.NewPassword = Function.Encrypt(resetpwd.NewPassword.Trim(), EncryptType.DesPassword);
             if (UserManager.Resetpwd(ref resetpwd, ref errMsg))
             {
                 return true;

@@ -9,11 +9,6 @@ namespace Utility
     {
         private const string DesKey = "Tc#2015k";
 
-        public static string Encrypt(string text, int type)
-        {
-            return Encrypt(text, (EncryptType)type);
-        }
-
         /// <summary>
         /// DES 加密（密钥与向量均为 DesKey），结果为 Base64
         /// </summary>
