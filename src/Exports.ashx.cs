@@ -104,7 +104,7 @@ namespace Handler
                                 if (tracesForExport.Count > 0)
                                 {
                                     last = tracesForExport[tracesForExport.Count - 1].Id;
-                                    StringBuilder t = GetTracesTextForExport(tracesForExport, lastId > 0 ? false : true, isBedstand);
+                                    StringBuilder t = GetTracesTextForExport(tracesForExport, lastId <= 0, isBedstand);
                                     byte[] bts = Encoding.GetEncoding("gb2312").GetBytes(t.ToString());
                                     string downloadDir = Path.GetFullPath(HttpContext.Current.Server.MapPath("../download/"))
                                         .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;

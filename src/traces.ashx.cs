@@ -39,7 +39,7 @@ namespace Handler
                     DateTime? startDate = null;
                     if (start_date != null && start_date.Length > 0)
                     {
-                        startDate = (DateTime?)JSONHelper.Deserialize<DateTime>(start_date);
+                        startDate = JSONHelper.Deserialize<DateTime>(start_date);
                     }
                     IList<Trace> traces = TraceManager.GetTraceByInstance(instance, count, startDate, ref error);
                     if (traces != null) changesetCs.Add(new string[] { "traces", JSONHelper.Serialize<Trace>(traces), "1", "1" });
@@ -51,13 +51,13 @@ namespace Handler
                     DateTime? startDate = null;
                     if (start_date != null && start_date.Length > 0)
                     {
-                        startDate = (DateTime?)JSONHelper.Deserialize<DateTime>(start_date);
+                        startDate = JSONHelper.Deserialize<DateTime>(start_date);
                     }
                     string end_date = Requests.GetStringQueryString("end_date");
                     DateTime? endDate = null;
                     if (end_date != null && end_date.Length > 0)
                     {
-                        endDate = (DateTime?)JSONHelper.Deserialize<DateTime>(end_date);
+                        endDate = JSONHelper.Deserialize<DateTime>(end_date);
                     }
                     IList<Trace> traces = TraceManager.GetTraceByCar(car, startDate, endDate, ref error);
                     if (traces != null) changesetCs.Add(new string[] { "traces", JSONHelper.Serialize<Trace>(traces), "1", "1" });
@@ -69,13 +69,13 @@ namespace Handler
                     DateTime? startDate = null;
                     if (start_date != null && start_date.Length > 0)
                     {
-                        startDate = (DateTime?)JSONHelper.Deserialize<DateTime>(start_date);
+                        startDate = JSONHelper.Deserialize<DateTime>(start_date);
                     }
                     string end_date = Requests.GetStringQueryString("end_date");
                     DateTime? endDate = null;
                     if (end_date != null && end_date.Length > 0)
                     {
-                        endDate = (DateTime?)JSONHelper.Deserialize<DateTime>(end_date);
+                        endDate = JSONHelper.Deserialize<DateTime>(end_date);
                     }
                     IList<Trace> traces;
                     if (endDate == null)
