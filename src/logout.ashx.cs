@@ -14,12 +14,12 @@ namespace Handler
         {
             base.ProcessRequest(context);
 
-            IList<string[]> le = new List<string[]>();
-            string str = "";
+            IList<string[]> listOut = new List<string[]>();
+            string json = "";
             SessionManager.Logout();
-            le.Add(new string[] { "isSuccess", "true", "1", "1" });
-            str = Json.Parse(le);
-            context.Response.Write(str);
+            listOut.Add(new string[] { "isSuccess", "true", "1", "1" });
+            json = Json.Parse(listOut);
+            context.Response.Write(json);
             context.Response.End();
         }
 
